@@ -801,7 +801,7 @@ public partial class users_UpdateUser : System.Web.UI.Page, System.Web.SessionSt
 
             Session["AlarmNo"] = mAlarmNo;
 
-            Response.Redirect("NewRegFormPreview.aspx");
+            Response.Redirect("../RegForm/RegFormPreview.aspx");
 
         } catch (Exception mE)
         {
