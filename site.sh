@@ -19,14 +19,14 @@ install() {
 }
 
 database() {
-    pg_ctlcluster 15 main start 2>/dev/null || true
+    pg_ctlcluster 15 main start >/dev/null 2>&1 || true
     until pg_isready -q -h 127.0.0.1; do sleep 1; done
     if [ "$1" = fresh ]; then su postgres -c "psql -q -c 'DROP DATABASE IF EXISTS alarmreg'"; fi
     su postgres -c "psql -q -tc \"SELECT 1 FROM pg_roles WHERE rolname = 'alarmreg'\"" | grep -q 1 ||
         su postgres -c "psql -q -c \"CREATE ROLE alarmreg LOGIN PASSWORD 'alarmreg'\""
     if ! su postgres -c "psql -q -tc \"SELECT 1 FROM pg_database WHERE datname = 'alarmreg'\"" | grep -q 1; then
         su postgres -c "psql -q -c 'CREATE DATABASE alarmreg OWNER alarmreg'"
-        cat stubs/textplus.sql src/App_Data/schema.sql | psql -q -v ON_ERROR_STOP=1 -h 127.0.0.1 -U alarmreg alarmreg
+        cat stubs/sqlserver.sql src/App_Data/schema.sql | psql -q -v ON_ERROR_STOP=1 -h 127.0.0.1 -U alarmreg alarmreg
     fi
 }
 
@@ -77,7 +77,9 @@ EOF
 stop() {
     [ -f "$RUN/nginx.pid" ] && nginx -c "$RUN/nginx.conf" -s stop 2>/dev/null || true
     for p in mono smtp xvfb; do
-        [ -f "$RUN/$p.pid" ] && kill "$(cat "$RUN/$p.pid")" 2>/dev/null || true
+        if [ -f "$RUN/$p.pid" ]; then
+            kill "$(cat "$RUN/$p.pid")" 2>/dev/null && tail --pid="$(cat "$RUN/$p.pid")" -f /dev/null || true
+        fi
         rm -f "$RUN/$p.pid"
     done
     return 0

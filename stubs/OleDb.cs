@@ -1,7 +1,7 @@
 // Stand-in for the OLE DB provider and its SQL Server (System.Data.OleDb): Mono's OleDb is not
 // implemented, so these classes hand the work to PostgreSQL through Npgsql. Only the members that the
 // site calls. The T-SQL "SELECT [DISTINCT] TOP n ..." is rewritten to "... LIMIT n"; string "+" comes
-// from stubs/textplus.sql. Compiled as source into project2016.dll (warning CS0436 is expected).
+// from stubs/sqlserver.sql. Compiled as source into project2016.dll (warning CS0436 is expected).
 using System;
 using System.Data;
 using System.Text.RegularExpressions;

@@ -1,46 +1,46 @@
 -- The online registration database (PostgreSQL) with the lookup rows that a new site needs.
--- Load stubs/textplus.sql first.
+-- Load stubs/sqlserver.sql first.
 CREATE TABLE ALARM_LICENSES (
     AutoCount1 serial PRIMARY KEY,
-    Agency varchar, AlarmNo varchar UNIQUE, LastName varchar, FirstName varchar,
-    StrNum varchar, FullStreet varchar, Suite varchar, City varchar, State varchar, Zip varchar,
-    Phone1 varchar, Phone2 varchar, CurrentStatus varchar, LocationType varchar,
-    MonitoredBy varchar, SoldBy varchar, ServicedBy varchar, InstalledBy varchar,
-    Email varchar, Comments varchar, Password varchar,
-    CUSTOM1 varchar, CUSTOM2 varchar, CUSTOM3 varchar, CUSTOM4 varchar, CUSTOM5 varchar, CUSTOM6 varchar
+    Agency citext, AlarmNo citext UNIQUE, LastName citext, FirstName citext,
+    StrNum citext, FullStreet citext, Suite citext, City citext, State citext, Zip citext,
+    Phone1 citext, Phone2 citext, CurrentStatus citext, LocationType citext,
+    MonitoredBy citext, SoldBy citext, ServicedBy citext, InstalledBy citext,
+    Email citext, Comments citext, Password citext,
+    CUSTOM1 citext, CUSTOM2 citext, CUSTOM3 citext, CUSTOM4 citext, CUSTOM5 citext, CUSTOM6 citext
 );
 
 CREATE TABLE ALARM_RELATED_NAMES (
     AutoCount1 serial PRIMARY KEY,
-    Agency varchar, AlarmNo varchar, PersonType varchar, LicType varchar, LastName varchar, FirstName varchar,
-    StrNum varchar, FullStreet varchar, Suite varchar, City varchar, State varchar, Zip varchar,
-    Phone1 varchar, Phone2 varchar, Phone3 varchar, Phone4 varchar, Email varchar,
-    ID1 varchar, ID1Caption varchar, ID2 varchar, ID2Caption varchar
+    Agency citext, AlarmNo citext, PersonType citext, LicType citext, LastName citext, FirstName citext,
+    StrNum citext, FullStreet citext, Suite citext, City citext, State citext, Zip citext,
+    Phone1 citext, Phone2 citext, Phone3 citext, Phone4 citext, Email citext,
+    ID1 citext, ID1Caption citext, ID2 citext, ID2Caption citext
 );
 
 CREATE TABLE ALARM_ACTIONS (
     AutoCount1 serial PRIMARY KEY,
-    Agency varchar, AlarmNo varchar, LicType varchar, StatusCode varchar, Amount numeric,
-    Description varchar, ItemizedStatement varchar
+    Agency citext, AlarmNo citext, LicType citext, StatusCode citext, Amount numeric,
+    Description citext, ItemizedStatement citext
 );
 
 CREATE TABLE ALARM_NOTES (
     AutoCount1 serial PRIMARY KEY,
-    Agency varchar, AlarmNo varchar, reminderDate date, LetterType varchar, Notes text
+    Agency citext, AlarmNo citext, reminderDate date, LetterType citext, Notes text
 );
 
-CREATE TABLE ALARM_COMPANIES (CompanyName varchar, AlarmNo varchar);
+CREATE TABLE ALARM_COMPANIES (CompanyName citext, AlarmNo citext);
 
-CREATE TABLE LU2_LICENSE_FEE (LicenseType varchar PRIMARY KEY, Fee numeric, NeedFirstName int);
+CREATE TABLE LU2_LICENSE_FEE (LicenseType citext PRIMARY KEY, Fee numeric, NeedFirstName int);
 
-CREATE TABLE LU2_DEFAULT (Agency varchar PRIMARY KEY, DefaultLocationType varchar, LastARNum int);
+CREATE TABLE LU2_DEFAULT (Agency citext PRIMARY KEY, DefaultLocationType citext, LastARNum int);
 
 CREATE TABLE LU2_xGEOCODE (
     AutoCount1 serial PRIMARY KEY,
-    sFrom int, sThru int, FullStreet varchar, Jurisdiction varchar
+    sFrom int, sThru int, FullStreet citext, Jurisdiction citext
 );
 
-CREATE TABLE LU2_ALARM_LETTERS (LetterType varchar PRIMARY KEY, Body text);
+CREATE TABLE LU2_ALARM_LETTERS (LetterType citext PRIMARY KEY, Body text);
 
 INSERT INTO LU2_LICENSE_FEE VALUES ('Residential', 50, 1), ('Commercial', 100, 0), ('Apartment', 25, 1);
 
