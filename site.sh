@@ -11,7 +11,7 @@ PORT=8080
 export PGPASSWORD=alarmreg
 
 install() {
-    local pkgs="mono-complete mono-fastcgi-server4 nginx-light xvfb python3-aiosmtpd postgresql poppler-utils fonts-dejavu-core"
+    local pkgs="curl mono-complete mono-fastcgi-server4 nginx-light xvfb python3-aiosmtpd postgresql poppler-utils fonts-dejavu-core"
     if ! dpkg -s $pkgs >/dev/null 2>&1; then
         apt-get update
         DEBIAN_FRONTEND=noninteractive apt-get install -y $pkgs

@@ -53,8 +53,8 @@ namespace AjaxControlToolkit
 
             for (int i = 0; i < mTabs.Count; i++)
             {
-                writer.Write("<a href=\"" + Page.ClientScript.GetPostBackClientHyperlink(this, i.ToString(), true) + "\"" +
-                    (i == ActiveTabIndex ? " style=\"font-weight: bold\"" : "") + ">" + mTabs[i].HeaderText + "</a> | ");
+                writer.Write((i > 0 ? " | " : "") + "<a href=\"" + Page.ClientScript.GetPostBackClientHyperlink(this, i.ToString(), true) + "\"" +
+                    (i == ActiveTabIndex ? " style=\"font-weight: bold\"" : "") + ">" + mTabs[i].HeaderText + "</a>");
             }
 
             writer.Write("</div>");
