@@ -8,7 +8,7 @@ using System.Web.UI.WebControls;
 
 namespace AjaxControlToolkit
 {
-    [ParseChildren(false), PersistChildren(true)]
+    [ParseChildren(false)]
     public class TabContainer : WebControl, IPostBackEventHandler
     {
         public event EventHandler ActiveTabChanged;
@@ -67,7 +67,7 @@ namespace AjaxControlToolkit
         }
     }
 
-    [ParseChildren(false), PersistChildren(true)]
+    [ParseChildren(false)]
     public class TabPanel : WebControl
     {
         public TabPanel() : base(HtmlTextWriterTag.Div)

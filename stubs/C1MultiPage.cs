@@ -5,7 +5,7 @@ using System.Web.UI.WebControls;
 
 namespace C1.Web.UI.Controls.C1MultiPage
 {
-    [ParseChildren(false), PersistChildren(true)]
+    [ParseChildren(false)]
     public class C1MultiPage : WebControl
     {
         public C1MultiPage() : base(HtmlTextWriterTag.Div)

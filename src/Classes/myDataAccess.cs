@@ -93,8 +93,7 @@ public class myDataAccess
     {
         string mCol = "Last" + mChoice.ToString() + "Num";
 
-        return getOneField("UPDATE LU2_DEFAULT Set " + mCol + " = " + mCol + " + 1 WHERE Agency = '" +
-            mAgency.Replace("'", "''") + "' RETURNING " + mCol, false);
+        return getOneField("UPDATE LU2_DEFAULT Set " + mCol + " = " + mCol + " + 1 WHERE Agency = " + quote(mAgency) + " RETURNING " + mCol, false);
     }
 
     /// <summary>
@@ -124,7 +123,7 @@ public class myDataAccess
     /// </summary>
     public string getPassword(string mAlarmNo, string mLicType, string mArg3)
     {
-        string mPass = getOneField("SELECT Password FROM ALARM_LICENSES WHERE AlarmNo = '" + mAlarmNo.Replace("'", "''") + "'", false);
+        string mPass = getOneField("SELECT Password FROM ALARM_LICENSES WHERE AlarmNo = " + quote(mAlarmNo), false);
 
         if (mPass.Equals(""))
         {
@@ -136,7 +135,7 @@ public class myDataAccess
                 mPass += mChars[oRnd.Next(mChars.Length)];
             }
 
-            UpdateRecord("UPDATE ALARM_LICENSES Set Password = '" + mPass + "' WHERE AlarmNo = '" + mAlarmNo.Replace("'", "''") + "'");
+            UpdateRecord("UPDATE ALARM_LICENSES Set Password = " + quote(mPass) + " WHERE AlarmNo = " + quote(mAlarmNo));
         }
 
         return mPass;
