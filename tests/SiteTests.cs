@@ -108,6 +108,7 @@ public class SiteTests
             ["150|MAIN ST"] = "already exists",
             ["10|ZZZ RD"] = "not found within the jurisdictional boundaries",
             ["500|MAIN ST"] = "Please review the above list",
+            ["12A|MAIN ST"] = "Please review the above list",
             ["20|MAPLE AVE"] = "Address validation successfully completed"
         };
 
@@ -232,7 +233,7 @@ public class SiteTests
     }
 
     [Fact]
-    public async Task SubmitRejectsAnAddressThatDoesNotValidate()
+    public async Task SubmitRejectsWhatItCanNotStore()
     {
         // the address validated when the site was copied, and was changed before Submit
         var mBrowser = await Register("195", "Rejected", atSubmit: new Dictionary<string, string> { ["txtStrNum"] = "900" });
@@ -240,6 +241,21 @@ public class SiteTests
         Assert.EndsWith("/users/UpdateUser.aspx", mBrowser.Url.AbsolutePath);
         Assert.Contains("Only valid addresses can be accepted", mBrowser.Text("pnlBadAddress"));
         Assert.Empty(Rows("SELECT 1 FROM ALARM_LICENSES WHERE LastName = 'REJECTED'"));
+
+        // no account number can be had
+        string mLast = Rows("SELECT LastARNum FROM LU2_DEFAULT")[0][0];
+        Rows("UPDATE LU2_DEFAULT SET LastARNum = NULL RETURNING 1");
+        try
+        {
+            mBrowser = await Register("196", "Unnumbered");
+        }
+        finally
+        {
+            Rows("UPDATE LU2_DEFAULT SET LastARNum = " + mLast + " RETURNING 1");
+        }
+
+        Assert.EndsWith("/users/UpdateUser.aspx", mBrowser.Url.AbsolutePath);
+        Assert.Contains("No new account number could be obtained", mBrowser.Html);
     }
 
     [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Data.OleDb;
+using System.Security.Cryptography;
 
 /// <summary>
 /// Data access for the online registration pages - every call opens its own connection
@@ -128,11 +129,16 @@ public class myDataAccess
         if (mPass.Equals(""))
         {
             string mChars = "ABCDEFGHJKLMNPQRSTUVWXYZabcdefghijkmnpqrstuvwxyz23456789";
-            Random oRnd = new Random();
+            byte[] mBytes = new byte[32];
+
+            using (RandomNumberGenerator oRnd = RandomNumberGenerator.Create())
+            {
+                oRnd.GetBytes(mBytes);
+            }
 
             for (int i = 0; i < 8; i++)
             {
-                mPass += mChars[oRnd.Next(mChars.Length)];
+                mPass += mChars[(int)(BitConverter.ToUInt32(mBytes, i * 4) % mChars.Length)];
             }
 
             UpdateRecord("UPDATE ALARM_LICENSES Set Password = " + quote(mPass) + " WHERE AlarmNo = " + quote(mAlarmNo));

@@ -34,8 +34,6 @@ public partial class users_UpdateUser : System.Web.UI.Page, System.Web.SessionSt
         if ((Session["connectionString"] == null) || Session["connectionString"].ToString().Equals("")) 
             Response.Redirect("../Default.aspx");
 
-        mStaticConnection = Session["connectionString"].ToString();
-
         string mEmailNR = ConfigurationManager.AppSettings["ForceEmailOnRegistration"].ToString();
         string mMainPhNR = ConfigurationManager.AppSettings["ForceMainPhone"].ToString();
         string mC1NR = ConfigurationManager.AppSettings["ForceContact1"].ToString();
@@ -797,6 +795,8 @@ public partial class users_UpdateUser : System.Web.UI.Page, System.Web.SessionSt
             }
 
 
+            if (mAlarmNo.Equals("")) throw new Exception("No new account number could be obtained");
+
             // Redirect to the preview page so they can check their info right away
 
             Session["AlarmNo"] = mAlarmNo;
@@ -1044,10 +1044,10 @@ public partial class users_UpdateUser : System.Web.UI.Page, System.Web.SessionSt
             }
             catch
             {
-                // Do nothing - just exit - no way to parse out the St#
+                // Stays -1 - no way to parse out the St#, so it can not GeoCode
             }
 
-            if (!mI.Equals(-1))
+            if (!mI.Equals(-1) || mValidateAddresses)
             {
                 /* --------------------------------------------------------------------- */
                 /* ------------ Validate Exact Street and Number Match ----------------- */
@@ -1067,7 +1067,7 @@ public partial class users_UpdateUser : System.Web.UI.Page, System.Web.SessionSt
                     }
 
                     retVals = mData.getXXFields("SELECT AutoCount1, Jurisdiction FROM LU2_xGEOCODE WHERE sFrom <= " +
-                        mStrNum + " AND sThru >= " + mStrNum + " AND FullStreet = '" + mStreet.Replace("'", "''") + "'", 2);
+                        mI.ToString() + " AND sThru >= " + mI.ToString() + " AND FullStreet = '" + mStreet.Replace("'", "''") + "'", 2);
 
                     mValue = retVals[0].ToString().Trim();      // This is the address key - only need to know if found or not
                     mJuris = retVals[1].ToString().Trim();
@@ -1276,7 +1276,7 @@ public partial class users_UpdateUser : System.Web.UI.Page, System.Web.SessionSt
     }
 
     /* ------------------------- AJAX code --------------------------------------- */
-    [System.Web.Services.WebMethod]
+    [System.Web.Services.WebMethod(EnableSession = true)]
     [ScriptMethod]
     public static string[] GetCompletionList(string prefixText, int count, string contextKey)
     {
@@ -1288,7 +1288,7 @@ public partial class users_UpdateUser : System.Web.UI.Page, System.Web.SessionSt
 	{
         try
         {
-            myDataAccess mData = new myDataAccess(mStaticConnection);
+            myDataAccess mData = new myDataAccess(HttpContext.Current.Session["connectionString"].ToString());
 
             OleDbDataAdapter oAdapter = mData.myDataAdapter("SELECT DISTINCT TOP " + iMax.ToString() + " FullStreet FROM LU2_xGEOCODE WHERE FullStreet LIKE '" + mFind.Replace("'", "''") + "%' ORDER By FullStreet");
 
@@ -1328,8 +1328,6 @@ public partial class users_UpdateUser : System.Web.UI.Page, System.Web.SessionSt
             return new string[1];
         }
     }
-
-    static string mStaticConnection = "";
 
     protected void cbStreetList_SelectedIndexChanged(object sender, EventArgs e)
     {
