@@ -11,23 +11,13 @@ using project2016;
 using myReportLocation;
 using System.Data.SqlClient;
 
-public class RegForm_RegFormPreview : System.Web.UI.Page, System.Web.SessionState.IRequiresSessionState
+public class RegForm_RegFormPreview : System.Web.UI.Page
 {
     protected System.Web.UI.WebControls.HyperLink aMain;
     protected System.Web.UI.WebControls.HyperLink aUser;
     protected System.Web.UI.WebControls.Label lblNote;
     protected C1.Web.UI.Controls.C1MultiPage.C1PageView ReportView;
     protected C1.Web.UI.Controls.C1MultiPage.C1MultiPage C1MultiPage1;
-
-    new protected System.Web.Profile.DefaultProfile Profile
-    {
-        get { return (System.Web.Profile.DefaultProfile)this.Context.Profile; }
-    }
-
-    new protected System.Web.HttpApplication ApplicationInstance
-    {
-        get { return this.Context.ApplicationInstance; }
-    }
 
     protected void Page_Load(object sender, System.EventArgs e)
     {
@@ -41,14 +31,13 @@ public class RegForm_RegFormPreview : System.Web.UI.Page, System.Web.SessionStat
         try
         {
             //read the saved session
-            string wNo = Session["AlarmNo"].ToString();
+            string alarmNo = Session["AlarmNo"].ToString();
 
             //for AR form
-            string sam = "AR";
+            string licType = "AR";
 
             //init class
-            myDataAccess d = new myDataAccess(Session["connectionString"].ToString());
-            myReports m = new myReports();
+            myReports reports = new myReports();
 
             //path of the xml
             string xmlFileLocation = Server.MapPath("../RegForm/RegFormTemplates.xml");
@@ -57,10 +46,10 @@ public class RegForm_RegFormPreview : System.Web.UI.Page, System.Web.SessionStat
             lblNote.Text = notes;
 
             //generate the form
-            string urlWeb = Server.MapPath("../web.config");
-            string filename = m.getFileName(wNo);
-            string savefilename = m.getPDFPath(urlWeb, filename);
-            string filecreated = m.RegistrationForm(wNo, sam, savefilename, Session["connectionString"].ToString(), xmlFileLocation, fileTemplate);
+            string webConfigFile = Server.MapPath("../web.config");
+            string filename = reports.getFileName(alarmNo);
+            string savefilename = reports.getPDFPath(webConfigFile, filename);
+            string filecreated = reports.RegistrationForm(alarmNo, licType, savefilename, Session["connectionString"].ToString(), xmlFileLocation, fileTemplate);
 
             if (!filecreated.Equals(""))
             {

@@ -14,7 +14,7 @@ using System.Web.Script.Services;
 using System.Web.Services;
 using System.Web.SessionState;
 
-public partial class users_UpdateUser : System.Web.UI.Page, System.Web.SessionState.IRequiresSessionState
+public partial class users_UpdateUser : System.Web.UI.Page
 {
     protected string mNewAgency = "";
     protected enum tValidate {
