@@ -36,7 +36,6 @@
             </ajaxToolkit:TabPanel>
             <ajaxToolkit:TabPanel ID="tabRP" runat="server" HeaderText="Responsible Party">
                 <asp:Button ID="btnCopySite" runat="server" Text="Copy Alarm Site" CausesValidation="false" OnClick="btnCopySite_Click" />
-                <asp:Label ID="lblRPPersonID" runat="server" Visible="false" />
                 <table>
                     <tr><td>Last Name</td><td><asp:TextBox ID="txtRPLastName" runat="server" /></td></tr>
                     <tr><td>First Name</td><td><asp:TextBox ID="txtRPFirstName" runat="server" /></td></tr>

@@ -117,8 +117,7 @@ public partial class users_UpdateUser : System.Web.UI.Page
 
             try
             {
-                Int32 mVal = System.Convert.ToInt32(mTmp);
-                mCF1Length = mVal;
+                mCF1Length = System.Convert.ToInt32(mTmp);
             } catch {
                 // Do nothing - use default
             }
@@ -131,8 +130,7 @@ public partial class users_UpdateUser : System.Web.UI.Page
 
             try
             {
-                Int32 mVal = System.Convert.ToInt32(mTmp);
-                mCF2Length = mVal;
+                mCF2Length = System.Convert.ToInt32(mTmp);
             }
             catch
             {
@@ -260,7 +258,7 @@ public partial class users_UpdateUser : System.Web.UI.Page
 
                         foreach (string mVal in mTmpList)
                         {
-                            string mLocName = mVal.ToString().Trim();
+                            string mLocName = mVal.Trim();
 
                             if (!mLocName.Equals("")) cbLocation.Items.Add(mLocName);
                         }
@@ -357,7 +355,7 @@ public partial class users_UpdateUser : System.Web.UI.Page
             }
             catch (Exception mE)
             {
-                Response.Write("An error occurred preparing the Online Registration form" + "\r\n" + mE.Message.ToString());
+                Response.Write("An error occurred preparing the Online Registration form" + "\r\n" + mE.Message);
                 Response.End();
             }
         }
@@ -575,8 +573,6 @@ public partial class users_UpdateUser : System.Web.UI.Page
 
                 /* ============= New Record - add it ================ */
 
-                string mRPID = lblRPPersonID.Text;
-
                 string mRPPhone1 = data.fixPhone(txtRPPhone1.Text);
                 string mRPPhone2 = data.fixPhone(txtRPPhone2.Text);
                 string mRPPhone3 = data.fixPhone(txtRPPhone3.Text);
@@ -595,14 +591,14 @@ public partial class users_UpdateUser : System.Web.UI.Page
                 string mCF1Value = txtCustom1.Text.Trim();
                 string mCF2Value = txtCustom2.Text.Trim();
 
-                string mCustomField1Name = lblCustom1.Text;
-                string mCustomField2Name = lblCustom2.Text;
+                string mCustomField1Label = lblCustom1.Text;
+                string mCustomField2Label = lblCustom2.Text;
 
                 string mCF1Name = lblCustom1.ToolTip;
                 string mCF2Name = lblCustom2.ToolTip;
 
-                loadCustomFields(mAlarmNo, mCF1Name, mCustomField1Name, mCF1Value);
-                loadCustomFields(mAlarmNo, mCF2Name, mCustomField2Name, mCF2Value);
+                loadCustomFields(mAlarmNo, mCF1Name, mCustomField1Label, mCF1Value);
+                loadCustomFields(mAlarmNo, mCF2Name, mCustomField2Label, mCF2Value);
 
                 /* --------------------- Update the Contact records ---------------------- */
 
@@ -610,7 +606,6 @@ public partial class users_UpdateUser : System.Web.UI.Page
                 {
                     if (lblC1PersonID.Text.Equals(""))
                     {
-                        string mC1ID = lblC1PersonID.Text;
                         string mC1Phone1 = data.fixPhone(txtC1Phone1.Text);
                         string mC1Phone2 = data.fixPhone(txtC1Phone2.Text);
                         string mC1Phone3 = data.fixPhone(txtC1Phone3.Text);
@@ -630,7 +625,6 @@ public partial class users_UpdateUser : System.Web.UI.Page
                 {
                     if (lblC2PersonID.Text.Equals(""))
                     {
-                        string mC2ID = lblC2PersonID.Text;
                         string mC2Phone1 = data.fixPhone(txtC2Phone1.Text);
                         string mC2Phone2 = data.fixPhone(txtC2Phone2.Text);
                         string mC2Phone3 = data.fixPhone(txtC2Phone3.Text);
@@ -649,10 +643,7 @@ public partial class users_UpdateUser : System.Web.UI.Page
                 /* ------------------------------------------------------------------------- */
                 string mActionStatusCode = "Web-Pending";
 
-                DateTime mDate = DateTime.Today;
-                mDate = mDate.AddDays(1);
-
-                string mLMAD = mDate.ToShortDateString(); ;
+                string mReminderDate = DateTime.Today.AddDays(1).ToShortDateString();
 
                 string mActID = data.addActionRecord(mNewAgency, mAlarmNo, "AR", mActionStatusCode,
                     mLicFeeAmt.ToString(), "0", "0", "0", true, "", "", 0, 0, 0, 
@@ -671,35 +662,35 @@ public partial class users_UpdateUser : System.Web.UI.Page
                 /* ------------------------------------------------------------------------- */
                 if (mShowPopUpWhenAdding)
                 {
-                    string mLT = "Online Registrations";
+                    string mLetterType = "Online Registrations";
 
-                    string mN = "These " + Session["JurisdictionName"].ToString() + " Account(s) " + mLT + "\r\n";
+                    string mNoteHeading = "These " + Session["JurisdictionName"].ToString() + " Account(s) " + mLetterType + "\r\n";
 
-                    string mNO = "Account: " + mAlarmNo + "\r\n";
+                    string mNoteEntry = "Account: " + mAlarmNo + "\r\n";
 
-                    mNO += "Name: " + txtLastName.Text + "\r\n";
-                    mNO += "Address: " + txtStrNum.Text + " " + txtStreet.Text + "\r\n";
+                    mNoteEntry += "Name: " + txtLastName.Text + "\r\n";
+                    mNoteEntry += "Address: " + txtStrNum.Text + " " + txtStreet.Text + "\r\n";
 
                     if (mForceAccount)
                     {
-                        mNO += "\r\nWARNING: Address did not GeoCode\r\n";
+                        mNoteEntry += "\r\nWARNING: Address did not GeoCode\r\n";
                     }
 
-                    string[] retVals = data.getXXFields("SELECT AutoCount1, Notes FROM ALARM_NOTES WHERE LetterType = '" + mLT + "' AND reminderDate = " + data.searchDate(mLMAD), 2);
+                    string[] retVals = data.getXXFields("SELECT AutoCount1, Notes FROM ALARM_NOTES WHERE LetterType = '" + mLetterType + "' AND reminderDate = " + data.searchDate(mReminderDate), 2);
 
                     if (retVals[0].Equals(""))
                     {
                         if (!mNewAgency.Equals("<Default>"))
                         {
-                            data.addNotesRecord("<ALL>", "<ALL>", "Online", mLMAD, mLT, DateTime.Today.ToShortDateString(), mN + mNO, false);
+                            data.addNotesRecord("<ALL>", "<ALL>", "Online", mReminderDate, mLetterType, DateTime.Today.ToShortDateString(), mNoteHeading + mNoteEntry, false);
                         } else {
-                            data.addNotesRecord(mNewAgency, "<ALL>", "Online", mLMAD, mLT, DateTime.Today.ToShortDateString(), mN + mNO, false);
+                            data.addNotesRecord(mNewAgency, "<ALL>", "Online", mReminderDate, mLetterType, DateTime.Today.ToShortDateString(), mNoteHeading + mNoteEntry, false);
                         }
                     } else {
-                        string mNotes = retVals[1].ToString();
-                        string mACNo = retVals[0].ToString();
+                        string mNotes = retVals[1];
+                        string mNoteID = retVals[0];
 
-                        data.updateNotesRecord(mACNo, mNotes, mNO, mLMAD, "<ALL>");
+                        data.updateNotesRecord(mNoteID, mNotes, mNoteEntry, mReminderDate, "<ALL>");
                     }
                 }
 
@@ -805,7 +796,7 @@ public partial class users_UpdateUser : System.Web.UI.Page
 
         } catch (Exception mE)
         {
-            Response.Write("An error occurred storing the new account" + "\r\n" + mE.Message.ToString());
+            Response.Write("An error occurred storing the new account" + "\r\n" + mE.Message);
             Response.End();
         }
     }
@@ -871,15 +862,15 @@ public partial class users_UpdateUser : System.Web.UI.Page
         txtInstalledBy.Text = getCBValue(cbInstalledBy.SelectedValue);
     }
 
-    protected string getCBValue(string mI)
+    protected string getCBValue(string mItem)
     {
         string mRetVal = "-1";
 
-        int mFound = mI.LastIndexOf(" - (");
+        int mFound = mItem.LastIndexOf(" - (");
 
         if (mFound > -1)
         {
-            mRetVal = mI.Substring(mFound + 4).Trim();
+            mRetVal = mItem.Substring(mFound + 4).Trim();
             mRetVal = mRetVal.Replace(")", "").Trim();
         }
         else
@@ -1035,7 +1026,7 @@ public partial class users_UpdateUser : System.Web.UI.Page
             /* -------------------------------------------------------------------------- */
 
             string[] retVals;
-            string mSide, mJuris, mValue;
+            string mJuris, mValue;
             int mI = -1;
 
             try
@@ -1055,22 +1046,11 @@ public partial class users_UpdateUser : System.Web.UI.Page
 
                 if (mValidateAddresses)
                 {
-                    if (mI % 2 == 1)
-                    {
-                        // Odd
-                        mSide = "Odd";
-                    }
-                    else
-                    {
-                        // Even
-                        mSide = "Even";
-                    }
-
                     retVals = mData.getXXFields("SELECT AutoCount1, Jurisdiction FROM LU2_xGEOCODE WHERE sFrom <= " +
                         mI.ToString() + " AND sThru >= " + mI.ToString() + " AND FullStreet = '" + mStreet.Replace("'", "''") + "'", 2);
 
-                    mValue = retVals[0].ToString().Trim();      // This is the address key - only need to know if found or not
-                    mJuris = retVals[1].ToString().Trim();
+                    mValue = retVals[0].Trim();      // This is the address key - only need to know if found or not
+                    mJuris = retVals[1].Trim();
 
                     if (mValue.Equals(""))      // Did not GeoCode
                     {
@@ -1267,7 +1247,7 @@ public partial class users_UpdateUser : System.Web.UI.Page
             pnlBadAddress.Controls.Clear();
 
             pnlBadAddress.ForeColor = System.Drawing.Color.Red;
-            pnlBadAddress.Controls.Add(new LiteralControl("An error occurred validating the address<br />" + mE.Message.ToString()));
+            pnlBadAddress.Controls.Add(new LiteralControl("An error occurred validating the address<br />" + mE.Message));
         }
 
 
@@ -1280,9 +1260,7 @@ public partial class users_UpdateUser : System.Web.UI.Page
     [ScriptMethod]
     public static string[] GetCompletionList(string prefixText, int count, string contextKey)
     {
-        string[] retVals = getStreetMatches(prefixText, count, "");
-
-        return retVals;
+        return getStreetMatches(prefixText, count, "");
     }
     public static string[] getStreetMatches(string mFind, int iMax, string contextKey) 
 	{

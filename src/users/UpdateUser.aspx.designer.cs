@@ -40,7 +40,6 @@ public partial class users_UpdateUser
     protected global::System.Web.UI.WebControls.Panel pnlBadAddress;
     protected global::AjaxControlToolkit.TabPanel tabRP;
     protected global::System.Web.UI.WebControls.Button btnCopySite;
-    protected global::System.Web.UI.WebControls.Label lblRPPersonID;
     protected global::System.Web.UI.WebControls.TextBox txtRPLastName;
     protected global::System.Web.UI.WebControls.TextBox txtRPFirstName;
     protected global::System.Web.UI.WebControls.TextBox txtRPStrNum;
